@@ -8,17 +8,17 @@ namespace SH200BL
         {
             byte[] message = new byte[2];
             string result = "";
-            string temp = "";
+            string deviceAnswer = "";
 
             message[0] = 0x02;
             message[1] = 0x01;
             JALRAREN.jalraren_send_message(message);
-            temp = JALRAREN.jalraren_read_message();
-            if(temp == "0201424F4F54")
+            deviceAnswer = JALRAREN.jalraren_read_message();
+            if(deviceAnswer == "0201424F4F54")
             {
                 result = "BOOT";
             }
-            if (temp == "02014E4F524D")
+            if (deviceAnswer == "02014E4F524D")
             {
                 result = "NORM";
             }
