@@ -100,13 +100,13 @@ namespace SH200BL
 
         public static bool usart_send_stop_byte()
         {
-            byte[] start = new byte[1];
+            byte[] stop = new byte[1];
             bool result = true;
 
-            start[0] = 0x03;
+            stop[0] = 0x03;
             try
             {
-                port.Write(start, 0, 1);
+                port.Write(stop, 0, 1);
             }
             catch (Exception)
             {
